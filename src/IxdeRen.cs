@@ -593,9 +593,9 @@ namespace IxdeRen
 				}
 			}
 
-			// The delay is capturesPerSecond / 60 seconds, so a value of 30 waits 0.5 s between
+			// The delay is 1 / capturesPerSecond seconds, so a value of 30 waits 1/30 s between
 			// captures.
-			yield return new WaitForSeconds (options.capturesPerSecond / 60f);
+			yield return new WaitForSeconds (1f / options.capturesPerSecond);
 
 			if (!snapshotMode) {
 				// In continuous mode the routine restarts itself after each capture. In snapshot
