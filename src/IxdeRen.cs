@@ -690,8 +690,8 @@ namespace IxdeRen
 			// set subject captures cullingMask to captureLayers
 			GetComponent<Camera>().cullingMask = captureLayers;
 
-			if (PlayerPrefs.HasKey("snapshots")) {
-				snapshot = JsonUtility.FromJson<Snapshot>(PlayerPrefs.GetString("snapshots"));
+			if (PlayerPrefs.HasKey("snapshots" + filename)) {
+				snapshot = JsonUtility.FromJson<Snapshot>(PlayerPrefs.GetString("snapshots" + filename));
 			}
 				
 			subjects = new List<Subject>();
