@@ -12,7 +12,7 @@ namespace Tests
 {
     public class CaptureTests
     {
-        internal static string Folder() => Directory.CreateTempSubdirectory("ixderen").FullName;
+        internal static string Folder() => Directory.CreateDirectory("captures/" + Guid.NewGuid().ToString("N")).FullName;
 
         //! Builds the example's scene with args and runs it to its end.
         internal static IxdeRen.IxdeRen[] Run(params string[] args)
