@@ -722,7 +722,7 @@ namespace IxdeRen
 			renderTexture = new RenderTexture[subjects.Count + 1];
 				
 			for (int i = 0; i < renderTexture.Length; i++) {
-				renderTexture[i] = new RenderTexture(GetComponent<Camera>().pixelWidth, GetComponent<Camera>().pixelHeight, 3, RenderTextureFormat.ARGB32, RenderTextureReadWrite.Default);
+				renderTexture[i] = new RenderTexture(GetComponent<Camera>().pixelWidth, GetComponent<Camera>().pixelHeight, 24, RenderTextureFormat.ARGB32, RenderTextureReadWrite.Default);
 
 				// make a dummy camera as a child to do occlusion captures the one with the render texture
 				// should be have the same data
