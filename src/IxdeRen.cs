@@ -340,11 +340,11 @@ namespace IxdeRen
 					}
 
 					// get location3D
-					annotation._object.location3D = new Location3D(this.transform.TransformPoint(subject.transform.position));
+					annotation._object.location3D = new Location3D(this.transform.InverseTransformPoint(subject.transform.position));
 
 
 					// alternative way???
-					Vector3 dir = this.transform.TransformVector(subject.transform.forward);
+					Vector3 dir = this.transform.InverseTransformVector(subject.transform.forward);
 
 					// get rotation3D
 					annotation._object.rotation_y = Mathf.Atan2(dir.z, dir.x).ToString();

@@ -198,8 +198,17 @@ namespace UnityEngine
 
         public Vector3 forward => new Vector3(N.Normalize(N.TransformNormal(N.UnitZ, World)));
 
-        public Vector3 TransformPoint(Vector3 position) => new Vector3(N.Transform(position.N, World));
+        //! World to local.
+        public Vector3 InverseTransformPoint(Vector3 position) => new Vector3(N.Transform(position.N, ToLocal));
 
-        public Vector3 TransformVector(Vector3 vector) => new Vector3(N.TransformNormal(vector.N, World));
+        public Vector3 InverseTransformVector(Vector3 vector) => new Vector3(N.TransformNormal(vector.N, ToLocal));
+
+        M ToLocal
+        {
+            get {
+                M.Invert(World, out M toLocal);
+                return toLocal;
+            }
+        }
     }
 }
