@@ -71,17 +71,18 @@ namespace Tests
         {
             string path = Folder();
             Run("path=" + path, "captureLimit=1");
-            Dictionary<string, float[]> front = File.ReadAllLines(path + "/labels/front__0.txt").ToDictionary(l => l.Split(' ')[0], l => l.Split(' ').Skip(1).Select(float.Parse).ToArray());
+            Dictionary<string, float[]> Labels(string name) => File.ReadAllLines(path + "/labels/" + name + ".txt").ToDictionary(l => l.Split(' ')[0], l => l.Split(' ').Skip(1).Select(float.Parse).ToArray());
+            Dictionary<string, float[]> front = Labels("front__0");
 
             // Side stands at (-8, 1, 9) turned 90 degrees: Car, at (-3, -1, 6) facing z, is 3 right, 2 down and 5
             // ahead of it, and faces its left
-            Dictionary<string, float[]> side = File.ReadAllLines(path + "/labels/side__0.txt").ToDictionary(l => l.Split(' ')[0], l => l.Split(' ').Skip(1).Select(float.Parse).ToArray());
+            Dictionary<string, float[]> side = Labels("side__0");
             Assert.Equal(new[] { 3f, -2f, 5f }, side["Car"].Skip(10).Take(3).Select(f => MathF.Round(f, 4)));
             Assert.Equal(-1, MathF.Cos(side["Car"][13]), 4);
             Assert.Equal(0, front["Car"][1]);
             Assert.Contains(front["Person"][1], new float[] { 1, 2 });
             Assert.True(front["Car"][0] > 0);
-            foreach (float[] f in front.Values.Concat(File.ReadAllLines(path + "/labels/side__0.txt").Select(l => l.Split(' ').Skip(1).Select(float.Parse).ToArray()))) {
+            foreach (float[] f in front.Values.Concat(side.Values)) {
                 Assert.InRange(f[3], 0, f[5]);
                 Assert.InRange(f[5], f[3], Screen.width);
                 Assert.InRange(f[4], 0, f[6]);
