@@ -159,7 +159,7 @@ namespace IxdeRen
 				// The flat copy is parented to its subject so it follows the subject's transform.
 				// Its local transform is reset to identity further down so it overlaps the
 				// original exactly.
-				GameObject s = (GameObject)Instantiate(subject.transform.gameObject, subject.transform);
+				GameObject s = Instantiate(subject.transform.gameObject, subject.transform);
 				for (int i = 0; i < s.transform.childCount; i++) {
 					// A copy of the subject also copies any existing "Flat" child, so those nested
 					// copies are stripped from the clone.
@@ -809,7 +809,7 @@ namespace IxdeRen
 				for (int i = 0; i < d.count; i++) {
 					// Distractor instances are created once here and then only enabled, disabled,
 					// or destroyed by the capture routine.
-					d.gameObjects.Add((GameObject)GameObject.Instantiate(d.prefab));
+					d.gameObjects.Add(GameObject.Instantiate(d.prefab));
 				}
 			}
 

@@ -12,13 +12,13 @@ namespace UnityEngine
     {
         public virtual string name { get; set; }
 
-        public static Object Instantiate(Object original) => ((GameObject)original).Copy("(Clone)");
+        public static T Instantiate<T>(T original) where T : Object => (T)(Object)((GameObject)(Object)original).Copy("(Clone)");
 
-        public static Object Instantiate(Object original, Transform parent)
+        public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            GameObject copy = ((GameObject)original).Copy("(Clone)");
+            GameObject copy = ((GameObject)(Object)original).Copy("(Clone)");
             copy.transform.parent = parent;
-            return copy;
+            return (T)(Object)copy;
         }
 
         //! Carried out at the end of the frame.
