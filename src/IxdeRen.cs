@@ -412,26 +412,26 @@ namespace IxdeRen
 							color[1] = texture2D[1].GetPixel(i, q);
 
 							// check if visible subject
-							if( (Mathf.Abs( ((float)color[1].r - (float)subject.renderColor.r) ) * 255f) < 5 &&
-								(Mathf.Abs( ((float)color[1].g - (float)subject.renderColor.g) ) * 255f) < 5 &&
-								(Mathf.Abs( ((float)color[1].b - (float)subject.renderColor.b) ) * 255f) < 5)
+							if( (Mathf.Abs( (color[1].r - subject.renderColor.r) ) * 255f) < 5 &&
+								(Mathf.Abs( (color[1].g - subject.renderColor.g) ) * 255f) < 5 &&
+								(Mathf.Abs( (color[1].b - subject.renderColor.b) ) * 255f) < 5)
 							{
 								shownPixels++;
 
 								// The pixel counts as occluded when the all-subjects render
 								// differs there, meaning something else covers the subject.
-								if(Mathf.Abs( ((float)color[1].r - (float)color[0].r) ) * 255f > 0 ||
-									Mathf.Abs( ((float)color[1].g - (float)color[0].g) ) * 255f > 0 ||
-									Mathf.Abs( ((float)color[1].b - (float)color[0].b) ) * 255f > 0) {
+								if(Mathf.Abs( (color[1].r - color[0].r) ) * 255f > 0 ||
+									Mathf.Abs( (color[1].g - color[0].g) ) * 255f > 0 ||
+									Mathf.Abs( (color[1].b - color[0].b) ) * 255f > 0) {
 
 									occludedPixels++;
 								}
 							}
 
 							// get min max
-							if( (Mathf.Abs( ((float)color[0].r - (float)subject.renderColor.r) ) * 255f) < 5 &&
-								(Mathf.Abs( ((float)color[0].g - (float)subject.renderColor.g) ) * 255f) < 5 &&
-								(Mathf.Abs( ((float)color[0].b - (float)subject.renderColor.b) ) * 255f) < 5)
+							if( (Mathf.Abs( (color[0].r - subject.renderColor.r) ) * 255f) < 5 &&
+								(Mathf.Abs( (color[0].g - subject.renderColor.g) ) * 255f) < 5 &&
+								(Mathf.Abs( (color[0].b - subject.renderColor.b) ) * 255f) < 5)
 							{
 								if(minX == -1 || i < minX) {
 									minX = i;
@@ -457,12 +457,12 @@ namespace IxdeRen
 					// Occlusion classes are below 10% of shown pixels gives 0, 10 to 50% gives 1,
 					// and above 50% gives 2. For example, 200 occluded out of 1000 shown gives
 					// class 1.
-					if(occludedPixels < 0.1f * (float)shownPixels) {
+					if(occludedPixels < 0.1f * shownPixels) {
 						annotation._object.occlusion = "0";
-					} else if(occludedPixels >= 0.1f * (float)shownPixels && occludedPixels <= 0.5f * (float)shownPixels) {
+					} else if(occludedPixels >= 0.1f * shownPixels && occludedPixels <= 0.5f * shownPixels) {
 						UnityEngine.Debug.Log("Greater than 10%");
 						annotation._object.occlusion = "1";
-					} else if(occludedPixels > 0.5f * (float)shownPixels) {
+					} else if(occludedPixels > 0.5f * shownPixels) {
 						UnityEngine.Debug.Log("Greater than 50%");
 						annotation._object.occlusion = "2";
 					} else {
