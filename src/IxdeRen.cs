@@ -186,7 +186,7 @@ namespace IxdeRen
 				s.transform.localEulerAngles = Vector3.zero;
 				s.transform.localPosition = Vector3.zero;
 
-				s.transform.localScale  = new Vector3(1, 1, 1);
+				s.transform.localScale = Vector3.one;
 
 				// Each subject needs a layer named after it with the "Flat" suffix. The
 				// per-subject cameras built in Start cull by these layer names.

@@ -19,6 +19,8 @@ namespace UnityEngine
 
         public static Vector3 zero => new Vector3(0, 0, 0);
 
+        public static Vector3 one => new Vector3(1, 1, 1);
+
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
     }
 

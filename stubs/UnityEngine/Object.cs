@@ -150,7 +150,7 @@ namespace UnityEngine
 
         public Vector3 localPosition;
         public Vector3 localEulerAngles;
-        public Vector3 localScale = new Vector3(1, 1, 1);
+        public Vector3 localScale = Vector3.one;
 
         public Transform parent
         {
