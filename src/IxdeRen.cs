@@ -736,10 +736,9 @@ namespace IxdeRen
 				camOccView.GetComponent<Camera>().fieldOfView = GetComponent<Camera>().fieldOfView;
 
 				LayerMask oldCullingMask = GetComponent<Camera>().cullingMask;
-				LayerMask flatCameraCulling = 0;
 				// For i == 0 the index is guarded at 0; that entry is then widened below to cover
 				// every subject.
-				flatCameraCulling = 1 << LayerMask.NameToLayer(subjects[i-1 < 0 ? 0 : i-1].transform.name + "Flat");
+				LayerMask flatCameraCulling = 1 << LayerMask.NameToLayer(subjects[i-1 < 0 ? 0 : i-1].transform.name + "Flat");
 
 				// capture all layers
 				if (i == 0) {
