@@ -177,10 +177,8 @@ namespace IxdeRen
 				}
 
 				behaviours = s.GetComponentsInChildren<Behaviour>();
-				{
-					foreach (Behaviour behaviour in behaviours) {
-						DestroyImmediate(behaviour);
-					}
+				foreach (Behaviour behaviour in behaviours) {
+					DestroyImmediate(behaviour);
 				}
 
 				s.transform.localEulerAngles = Vector3.zero;
@@ -278,10 +276,8 @@ namespace IxdeRen
 					}
 
 					behaviours = subject.transform.gameObject.GetComponentsInChildren<Behaviour>();
-					{
-						foreach (Behaviour behaviour in behaviours) {
-							behaviour.enabled = false;
-						}
+					foreach (Behaviour behaviour in behaviours) {
+						behaviour.enabled = false;
 					}
 				}
 					
@@ -556,10 +552,8 @@ namespace IxdeRen
 					}
 
 					behaviours = subject.transform.gameObject.GetComponentsInChildren<Behaviour>();
-					{
-						foreach (Behaviour behaviour in behaviours) {
-							behaviour.enabled = true;
-						}
+					foreach (Behaviour behaviour in behaviours) {
+						behaviour.enabled = true;
 					}
 				}
 					
